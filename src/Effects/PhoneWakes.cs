@@ -1,0 +1,29 @@
+/*
+ * Keeps the native pointers of calls that have woken the player, and checks whether a call in a
+ * list is still ringing.
+ */
+using System.Collections.Generic;
+using CreatureDiscomforts.Model;
+using UnityEngine;
+
+namespace CreatureDiscomforts.Effects;
+
+/// <summary>
+/// Phone calls that wake the player.
+/// </summary>
+public static class PhoneWakes
+{
+    /// <summary>
+    /// Matches by native pointer, so only the same game call object counts.
+    /// </summary>
+    private static bool Ringing(Il2CppSystem.Collections.Generic.List<TelephoneController.PhoneCall> calls,
+        nint which)
+    {
+        foreach (TelephoneController.PhoneCall c in calls)
+            if (c != null && c.Pointer == which && c.state == TelephoneController.CallState.Ringing) return true;
+        return false;
+    }
+
+    // the calls the player has been woken for
+    private static readonly HashSet<nint> _wokeFor = new HashSet<nint>();
+}

@@ -1,0 +1,10 @@
+namespace CreatureDiscomforts.Model;
+
+public enum Chronotype
+{
+    /// <summary>
+    /// Only two values.
+    /// </summary>
+    Lark,
+    Owl,
+}
