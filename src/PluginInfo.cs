@@ -7,5 +7,5 @@ public static class PluginInfo
     /// </summary>
     public const string Guid = "melvaro.creaturediscomforts";
     public const string Name = "Creature Discomforts";
-    public const string Version = "1.3.0";
+    public const string Version = "1.4.0";
 }

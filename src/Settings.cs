@@ -114,6 +114,9 @@ public class Settings
     public readonly ConfigEntry<float> RunningSweat;
     public readonly ConfigEntry<float> BreathSeconds;
     public readonly ConfigEntry<float> BreathRecovery;
+    public readonly ConfigEntry<BreathMode> BreathMode;
+    public readonly ConfigEntry<int> DoctorFee;
+    public readonly ConfigEntry<int> SyncClinicFee;
     public readonly ConfigEntry<bool> DebugLogging;
     public readonly ConfigEntry<KeyCode> SurveyKey;
     public readonly ConfigEntry<KeyCode> OverlayKey;
@@ -467,6 +470,13 @@ public class Settings
             "Less for a smoker, when worn out or drunk. 0 turns this off.");
         BreathRecovery = config.Bind("Running", "BreathRecovery", 12f,
             "Real seconds to get your breath back from nothing while walking or standing. You can run again at half.");
+        BreathMode = config.Bind("Running", "BreathMode", CreatureDiscomforts.BreathMode.Conditions,
+            "Off: never out of breath. Flat: BreathSeconds, less for smoker's, worn-out or drunk lungs. " +
+            "Conditions: like Flat, and much less again the worse your lungs are.");
+        DoctorFee = config.Bind("Pain", "DoctorFee", 100,
+            "Crows a hospital doctor asks to strap a sprained ankle. 0: free; below 0: no such option.");
+        SyncClinicFee = config.Bind("Pain", "SyncClinicFee", 200,
+            "Crows a clinic doctor asks to strap a sprained ankle. 0: free; below 0: no such option.");
 
         SleepingPillsHabitRate = config.Bind("Addiction", "SleepingPillsHabitRate", 0.03f,
             "How fast sleeping pills become a habit. At 0.03 a pill every other night never does; one every " +
@@ -508,3 +518,6 @@ public class Settings
             "(G or D-pad Down), if you have it. For testing; Quick Menu isn't required.");
     }
 }
+
+/// <summary>How running spends breath: not at all, by the runner's condition, or the same for all.</summary>
+public enum BreathMode { Off, Conditions, Flat }

@@ -472,7 +472,7 @@ public static class FallingAsleep
         // The wrong hour.
         if (Sleeper.HourFit(session.decimalClock) < 0f)
         {
-            if (Sleeper.Chronotype == Chronotype.Owl) Bay(2f, "It's barely dark.", "Stared at the ceiling for hours.");
+            if (Sleeper.Chronotype == Chronotype.Evening) Bay(2f, "It's barely dark.", "Stared at the ceiling for hours.");
             else Bay(2f, "The sun's up. So am I.", "Sleeping through the day never works for me.");
         }
 
@@ -592,7 +592,7 @@ public static class FallingAsleep
         if (_tv >= 0.5f && Sleeper.TvHelps) return "Nothing puts me out like the TV droning.";
         if (_music && Sleeper.MusicHelps) return "Music did the trick.";
         if (Sleeper.HourFit(session.decimalClock) > 0f)
-            return Sleeper.Chronotype != Chronotype.Owl
+            return Sleeper.Chronotype != Chronotype.Evening
                 ? "Early to bed, early to rise."
                 : "Slept like a log. Nights are mine.";
         return null;

@@ -24,7 +24,8 @@ public static class Running
     /// Out of breath: a status that stops the sprint until the breath comes back. Built on the game's
     /// BrokenLeg status so it draws like one.
     /// </summary>
-    private static readonly OwnStatus Winded = new("OutOfBreath", "Out of Breath", "Slow down for a moment.", "BrokenLeg",
+    private static readonly OwnStatus Winded = new("OutOfBreath", "Out of Breath",
+        "You ran out of breath and have to slow down for a moment. Smoking, being worn out or drunk leaves you less breath to run on.", "BrokenLeg",
         p => { p.stopsSprint = true; p.autoNotificationMessage = false; p.alertWhenNewCountIsAdded = false; });
 
     /// <summary>Synced before the game checks its statuses.</summary>

@@ -8,7 +8,7 @@
  */
 using CreatureDiscomforts.Model;
 using HarmonyLib;
-using SOD.Common.Lib;
+using SOD.Common;
 using UnityEngine;
 
 namespace CreatureDiscomforts.Effects;
@@ -83,8 +83,9 @@ public static class Stomach
         {
             return; // already busy with an interaction
         }
+        // Not while asleep; other locked-in interactions, such as sitting, still allow retching.
         InteractablePreset lockedIn = controller.lockedInInteraction?.preset;
-        if (lockedIn != null && lockedIn.specialCaseFlag == InteractablePreset.SpecialCase.surrender)
+        if (lockedIn != null && lockedIn.specialCaseFlag == InteractablePreset.SpecialCase.bed)
         {
             return;
         }

@@ -10,7 +10,7 @@
 using System.Linq;
 using HarmonyLib;
 using Il2CppSystem.Collections.Generic;
-using SOD.Common.Lib;
+using SOD.Common;
 using UnityEngine;
 using IlEnum = System.Linq.Enumerable;
 
@@ -90,12 +90,16 @@ public static class Symptoms
     /// </summary>
     private static readonly Symptom[] All =
     {
-        new("StuffyNose", "Stuffy Nose", "You've caught a cold. Keep warm and dry. Cough medicine helps.",
+        new("StuffyNose", "Stuffy Nose", 
+            "You have caught a cold. You get thirsty a little faster, run out of breath sooner, and it gives you a headache. " +
+            "Keep warm and dry and it will pass; cough medicine clears your nose for a while.",
             "Wet", 0.15f, 0.25f, 0f, (p, _) =>
             {
                 p.movementSpeedPlusMP = -0.05f;
             }) { HeadachePerHour = 0.7f },
-        new("Fever", "Fever", "Health recovery is inactive. Rest somewhere warm. Cough medicine helps.",
+        new("Fever", "Fever", 
+            "Health recovery is inactive and maximum health is reduced. You move slower, sweat, and get thirsty and tired faster. " +
+            "Rest somewhere warm. Cough medicine keeps the fever down for a few hours.",
             "Sick", 0.5f, 0.75f, 0.5f, (p, _) =>
             {
                 p.stopsRecovery = true;
@@ -105,7 +109,8 @@ public static class Symptoms
                 p.chromaticAbberationAmount = 0.2f;
                 p.vignetteAmount = 0.15f;
             }) { HygienePerHour = 0.1f },
-        new("Chills", "Chills", "You lose heat faster. Get out of the cold. A heat pack helps.",
+        new("Chills", "Chills", 
+            "You lose body heat faster and move slower. Get out of the cold. A heat pack keeps the chills away for a while.",
             "Cold", 0.7f, 0f, 0.5f, (p, source) =>
             {
                 p.temperatureGainPlusMP = 0.5f;

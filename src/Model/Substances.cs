@@ -304,6 +304,7 @@ public static partial class Substances
     {
         Flush();
         _held = System.IntPtr.Zero;
+        _heldPreset = null;
         _lastCs = 0f;
     }
 
