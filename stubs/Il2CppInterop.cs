@@ -29,6 +29,11 @@ namespace Il2CppInterop.Runtime.InteropTypes.Arrays
         public Il2CppReferenceArray(IEnumerable<T> items) : base(items) { }
         public int Length => Count;
     }
+
+    public class Il2CppStringArray : Il2CppReferenceArray<string>
+    {
+        public Il2CppStringArray(string[] items) : base(items) { }
+    }
 }
 
 namespace Il2CppInterop.Runtime
