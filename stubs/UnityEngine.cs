@@ -30,6 +30,7 @@ namespace UnityEngine
         public HideFlags hideFlags { get; set; }
         public Object() { Live.Add(this); }
         public override string ToString() => name;
+        public static implicit operator bool(Object o) => o is not null;
         public static T Instantiate<T>(T original) where T : Object
         {
             var copy = (T)original.MemberwiseClone();

@@ -326,7 +326,7 @@ public static class Mixing
         "You've had caffeine. Right after a cup you can't sleep at all; " +
         "as it wears off you can, but it takes long and you sleep badly. " +
         "The energy it gave you will be taken back over the next few hours.",
-        "Focused", null);
+        "Focused");
 
     /// <summary>Creates the status once the game's statuses exist, and keeps it
     /// in step with caffeine.</summary>

@@ -126,7 +126,7 @@ public static class Symptoms
     /// </summary>
     private static bool Create()
     {
-        List<StatusPreset> all = Toolbox.Instance?.allStatuses;
+        Il2CppSystem.Collections.Generic.List<StatusPreset> all = Toolbox.Instance?.allStatuses;
         if (all == null)
         {
             return false; // try again on the next tick
@@ -160,8 +160,8 @@ public static class Symptoms
             string key = symptom.Name.ToLowerInvariant();
             // Strings live under the lower-case name, for example stuffynose and
             // stuffynose_description.
-            DdsStrings.AddOrUpdate("ui.states", key, symptom.Title);
-            DdsStrings.AddOrUpdate("ui.states", key + "_description", symptom.Description);
+            Lib.DdsStrings.AddOrUpdate("ui.states", key, symptom.Title);
+            Lib.DdsStrings.AddOrUpdate("ui.states", key + "_description", symptom.Description);
         }
         AppendHint("wet_description", "Staying wet, especially in the cold, can give you a cold.");
         AppendHint("cold_description", "Staying cold can give you a cold.");
@@ -176,10 +176,10 @@ public static class Symptoms
         // logged.
         try
         {
-            string current = DdsStrings.Get("ui.states", key) ?? "";
+            string current = Lib.DdsStrings.Get("ui.states", key) ?? "";
             if (!current.Contains(hint))
             {
-                DdsStrings.AddOrUpdate("ui.states", key, current.TrimEnd() + " " + hint);
+                Lib.DdsStrings.AddOrUpdate("ui.states", key, current.TrimEnd() + " " + hint);
             }
         }
         catch (System.Exception e)
@@ -258,7 +258,7 @@ public static class Symptoms
     /// </summary>
     private static void Sync(StatusController controller)
     {
-        HashSet<StatusPreset> applied = controller.activeStatuses;
+        Il2CppSystem.Collections.Generic.HashSet<StatusPreset> applied = controller.activeStatuses;
         if (applied == null)
         {
             return;
@@ -284,8 +284,8 @@ public static class Symptoms
                 {
                     Plugin.Log.LogInfo($"[me] showing {symptom.Name}");
                     string key = symptom.Name.ToLowerInvariant();
-                    DdsStrings.AddOrUpdate("ui.states", key, symptom.Title);
-                    DdsStrings.AddOrUpdate("ui.states", key + "_description", symptom.Description);
+                    Lib.DdsStrings.AddOrUpdate("ui.states", key, symptom.Title);
+                    Lib.DdsStrings.AddOrUpdate("ui.states", key + "_description", symptom.Description);
                     var instance = new StatusController.StatusInstance { preset = symptom.Preset };
                     symptom.Count = new StatusController.StatusCount(instance) { amount = 1f };
                     symptom.JustShown = true;

@@ -38,7 +38,7 @@ public static class Illness
             Withdrawal.Reset();
             SmokingHunger.Reset();
             Pain.Load(null);
-            Ankle.Load(null);
+            Ankle.Load(null, null, null);
             Running.Reset();
             FallingAsleep.Reset();
             Sleeper.Roll();  // ...and their sleep rolls again, as a new save is a new person
@@ -197,6 +197,8 @@ public static class Illness
                 Addiction = Addiction.Save(),
                 Awake = Pain.Awake,
                 SprainedUntil = Ankle.SprainedUntil,
+                Splinted = Ankle.Splinted,
+                Strapped = Ankle.Strapped,
                 Sleeper = Sleeper.Save()
             });
 
@@ -221,7 +223,7 @@ public static class Illness
         Withdrawal.Reset();
         SmokingHunger.Reset();
         Pain.Load(null);
-        Ankle.Load(null);
+        Ankle.Load(null, null, null);
         Running.Reset();
         FallingAsleep.Reset();
 
@@ -247,7 +249,7 @@ public static class Illness
             Substances.Load(saved?.Blood, saved?.Substances);
             Addiction.Load(saved?.Addiction);
             Pain.Load(saved?.Awake);
-            Ankle.Load(saved?.SprainedUntil);
+            Ankle.Load(saved?.SprainedUntil, saved?.Splinted, saved?.Strapped);
             // Sleeper.Load rolls again when the saved chronotype is missing or unparsable.
             Sleeper.Load(saved?.Sleeper);
             Mixing.Reset();
@@ -290,6 +292,8 @@ public static class Illness
         public Addiction.Saved Addiction { get; set; }
         public float? Awake { get; set; }
         public float? SprainedUntil { get; set; }
+        public bool? Splinted { get; set; }
+        public bool? Strapped { get; set; }
         public Sleeper.Saved Sleeper { get; set; }
     }
 }
