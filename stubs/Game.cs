@@ -41,7 +41,7 @@ public class Citizen : Human
 /// <summary>The player, with the needs the game keeps between 0 and 1.</summary>
 public class Player : Human
 {
-    public Player(IntPtr ptr) : base(ptr) { Instance ??= this; isPlayer = true; }
+    public Player(IntPtr ptr) : base(ptr) { Instance = this; isPlayer = true; }
     public static Player Instance;
     public bool playerKOInProgress, spendingTimeMode, transitionActive;
     public void StatusCheckEndOfFrame() => StatusController.Instance?.ForceStatusCheck();
@@ -85,7 +85,7 @@ public class StatusPreset : UnityEngine.Object
 /// <summary>The game's status list and the multipliers its status check works out.</summary>
 public class StatusController : MonoBehaviour
 {
-    public StatusController(IntPtr ptr) : base(ptr) { Instance ??= this; }
+    public StatusController(IntPtr ptr) : base(ptr) { Instance = this; }
     public static StatusController Instance;
     public Il2CppSystem.Collections.Generic.HashSet<StatusPreset> activeStatuses = new();
     public readonly List<StatusCount> counts = new();
@@ -188,7 +188,7 @@ public class Company : Il2CppSystem.Object
 
 public class CityData : MonoBehaviour
 {
-    public CityData(IntPtr ptr) : base(ptr) { Instance ??= this; }
+    public CityData(IntPtr ptr) : base(ptr) { Instance = this; }
     public static CityData Instance;
     public Il2CppSystem.Collections.Generic.List<Company> companyDirectory = new();
 }
@@ -212,7 +212,7 @@ public class SpatterSimulation : Il2CppSystem.Object
 
 public class CitizenControls : MonoBehaviour
 {
-    public CitizenControls(IntPtr ptr) : base(ptr) { Instance ??= this; }
+    public CitizenControls(IntPtr ptr) : base(ptr) { Instance = this; }
     public static CitizenControls Instance;
     public SpatterPatternPreset vomitSpatter;
 }
@@ -221,13 +221,19 @@ public class CitizenControls : MonoBehaviour
 public class SessionData : MonoBehaviour
 {
     public enum TimeSpeed { slow, normal, fast, veryFast, simulation }
-    public SessionData(IntPtr ptr) : base(ptr) { Instance ??= this; }
+    public SessionData(IntPtr ptr) : base(ptr) { Instance = this; }
     public static SessionData Instance;
     public float gameTime;
     public bool play = true;
     public float decimalClock;
     public TimeSpeed currentTimeSpeed = TimeSpeed.normal;
     public float currentTimeMultiplier = 1f;
+
+    /// <summary>At x1 a real second is a game minute.</summary>
+    private void Update()
+    {
+        if (play) gameTime += Time.deltaTime * currentTimeMultiplier / 60f;
+    }
     public void SetTimeSpeed(TimeSpeed speed)
     {
         currentTimeSpeed = speed;
@@ -238,7 +244,7 @@ public class SessionData : MonoBehaviour
 
 public class GameplayControls : MonoBehaviour
 {
-    public GameplayControls(IntPtr ptr) : base(ptr) { Instance ??= this; }
+    public GameplayControls(IntPtr ptr) : base(ptr) { Instance = this; }
     public static GameplayControls Instance;
     public float playerHungerRate = 0.02f, playerThirstRate = 0.03f, playerTirednessRate = 0.02f, playerEnergyRate = 0.01f;
     public Il2CppSystem.Collections.Generic.List<float> timeMultipliers = new() { 0.5f, 1f, 2f, 4f, 8f };
@@ -246,7 +252,7 @@ public class GameplayControls : MonoBehaviour
 
 public class GameplayController : MonoBehaviour
 {
-    public GameplayController(IntPtr ptr) : base(ptr) { Instance ??= this; }
+    public GameplayController(IntPtr ptr) : base(ptr) { Instance = this; }
     public static GameplayController Instance;
     public int money;
     public void AddMoney(int amount, bool updateUI, string reason) => money += amount;
@@ -254,7 +260,7 @@ public class GameplayController : MonoBehaviour
 
 public class Game : MonoBehaviour
 {
-    public Game(IntPtr ptr) : base(ptr) { Instance ??= this; }
+    public Game(IntPtr ptr) : base(ptr) { Instance = this; }
     public static Game Instance;
     public bool disableSurvivalStatusesInStory;
     public bool coldStatusEnabled = true, smellyStatusEnabled = true, headacheStatusEnabled = true, injuryStatusEnabled = true,
@@ -267,7 +273,7 @@ public class Game : MonoBehaviour
 /// <summary>The game's preset tables.</summary>
 public class Toolbox : MonoBehaviour
 {
-    public Toolbox(IntPtr ptr) : base(ptr) { Instance ??= this; }
+    public Toolbox(IntPtr ptr) : base(ptr) { Instance = this; }
     public static Toolbox Instance;
     public Il2CppSystem.Collections.Generic.List<StatusPreset> allStatuses = new();
     public Il2CppSystem.Collections.Generic.Dictionary<string, InteractablePreset> objectPresetDictionary = new();
@@ -284,7 +290,7 @@ public static class DDSSaveClasses
 
 public class InteractionController : MonoBehaviour
 {
-    public InteractionController(IntPtr ptr) : base(ptr) { Instance ??= this; }
+    public InteractionController(IntPtr ptr) : base(ptr) { Instance = this; }
     public static InteractionController Instance;
     public Interactable lockedInInteraction;
     public bool activeInteractionAction;
@@ -293,7 +299,7 @@ public class InteractionController : MonoBehaviour
 
 public class ActionController : MonoBehaviour
 {
-    public ActionController(IntPtr ptr) : base(ptr) { Instance ??= this; }
+    public ActionController(IntPtr ptr) : base(ptr) { Instance = this; }
     public static ActionController Instance;
     /// <summary>Ends the player's time passing and lets go of what they were locked into.</summary>
     public void CancelPassTime(Interactable what, NewNode where, Actor who)
@@ -311,27 +317,51 @@ public class InventorySquare : Il2CppSystem.Object
 
 public class BioScreenController : MonoBehaviour
 {
-    public BioScreenController(IntPtr ptr) : base(ptr) { Instance ??= this; }
+    public BioScreenController(IntPtr ptr) : base(ptr) { Instance = this; }
     public static BioScreenController Instance;
     public InventorySquare selectedSlot;
 }
 
 public class FirstPersonItemController : MonoBehaviour
 {
-    public FirstPersonItemController(IntPtr ptr) : base(ptr) { Instance ??= this; }
+    public FirstPersonItemController(IntPtr ptr) : base(ptr) { Instance = this; }
     public static FirstPersonItemController Instance;
     public bool isConsuming, takeOneActive;
     public int smokingActive;
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetConsuming(bool val) => isConsuming = val;
-    public void TakeOne() => takeOneActive = true;
+    public const float UnitsPerSecond = 0.5f;
+
+    /// <summary>Takes a single unit of the held item.</summary>
+    public void TakeOne() { takeOneActive = true; SetConsuming(true); }
+
+    /// <summary>While consuming, the held item's units go down and its effects go to the player.</summary>
+    private void Update()
+    {
+        Interactable item = BioScreenController.Instance?.selectedSlot?.GetInteractable();
+        Player p = Player.Instance;
+        if (!isConsuming || item?.preset == null || p == null) return;
+        float portion = Mathf.Min(item.cs, takeOneActive ? 1f : Time.deltaTime * UnitsPerSecond);
+        item.cs -= portion;
+        float share = item.preset.consumableAmount > 0f ? portion / item.preset.consumableAmount : 1f;
+        RetailItemPreset r = item.preset.retailItem;
+        if (r != null)
+        {
+            p.AddNourishment(r.nourishment * share); p.AddHydration(r.hydration * share);
+            p.AddAlertness(r.alertness * share); p.AddEnergy(r.energy * share); p.AddDrunk(r.drunk * share);
+            p.AddSick(r.sick * share); p.AddHeadache(r.headache * share); p.AddHeat(r.heat * share);
+        }
+        if (item.cs <= 0f || takeOneActive) { takeOneActive = false; SetConsuming(false); }
+    }
 }
 
 public class CitizenBehaviour : MonoBehaviour
 {
-    public CitizenBehaviour(IntPtr ptr) : base(ptr) { Instance ??= this; }
+    public CitizenBehaviour(IntPtr ptr) : base(ptr) { Instance = this; }
     public static CitizenBehaviour Instance;
     public float timeOnLastGameWorldUpdate;
+
+    private void Update() => GameWorldCheck();
 
     /// <summary>The world tick: drains the player's energy and alertness for the hours since the last one.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -350,7 +380,7 @@ public class CitizenBehaviour : MonoBehaviour
 public class TelephoneController : MonoBehaviour
 {
     public enum CallState { Dialing, Ringing, Started, Ended }
-    public TelephoneController(IntPtr ptr) : base(ptr) { Instance ??= this; }
+    public TelephoneController(IntPtr ptr) : base(ptr) { Instance = this; }
     public static TelephoneController Instance;
     public class PhoneCall : Il2CppSystem.Object { public CallState state; public Telephone toNS; }
     public Il2CppSystem.Collections.Generic.List<PhoneCall> activeCalls = new();
@@ -376,7 +406,7 @@ public class DialogPreset : UnityEngine.Object
 public class DialogController : MonoBehaviour
 {
     public enum ForceSuccess { none, FORCE_SUCCESS, FORCE_FAIL }
-    public DialogController(IntPtr ptr) : base(ptr) { Instance ??= this; }
+    public DialogController(IntPtr ptr) : base(ptr) { Instance = this; }
     public static DialogController Instance;
     public readonly List<string> Executed = new();
 

@@ -197,6 +197,23 @@ namespace UnityEngine
     }
 
     /// <summary>Keys pressed this frame; the host presses them and clears them after the frame.</summary>
+    /// <summary>The engine's frame: every live behaviour's Update, then OnGUI; keys last one frame.</summary>
+    public static class PlayerLoop
+    {
+        private const System.Reflection.BindingFlags Any =
+            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+
+        public static void Frame(float dt)
+        {
+            Time.Advance(dt);
+            var behaviours = GameObject.All.SelectMany(g => g.Components).OfType<MonoBehaviour>().Where(b => b.enabled).ToList();
+            foreach (var method in new[] { "Update", "OnGUI" })
+                foreach (var b in behaviours)
+                    b.GetType().GetMethod(method, Any, null, Type.EmptyTypes, null)?.Invoke(b, null);
+            Input.Down.Clear();
+        }
+    }
+
     public static class Input
     {
         public static readonly HashSet<KeyCode> Down = new();

@@ -24,6 +24,8 @@ public class Heartbeat(IntPtr pointer) : MonoBehaviour(pointer)
         if (Pressed(Plugin.Cfg.IllnessKey)) Illness.DebugBump();
         if (Pressed(Plugin.Cfg.AddictionKey)) Addiction.DebugBump();
         if (Pressed(Plugin.Cfg.OverlayKey)) NeedsOverlay.Toggle();
+        if (Pressed(Plugin.Cfg.MoneyKey)) System.Linq.Enumerable.First(QuickMenuHook.Entries(), e => e.Id == "cd.money").Action();
+        Doctor.PlaceInMenus();
         NeedsOverlay.Tick();
         Thirst.Apply();
         Shelf.Apply();
