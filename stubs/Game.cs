@@ -363,17 +363,19 @@ public class CitizenBehaviour : MonoBehaviour
 
     private void Update() => GameWorldCheck();
 
-    /// <summary>The world tick: drains the player's energy and alertness for the hours since the last one.</summary>
+    /// <summary>The world tick: drains the player's needs for the hours since the last one.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void GameWorldCheck()
     {
         float now = SessionData.Instance?.gameTime ?? 0f, hours = now - timeOnLastGameWorldUpdate;
         timeOnLastGameWorldUpdate = now;
         Player p = Player.Instance;
-        float rate = GameplayControls.Instance?.playerTirednessRate ?? 0f;
-        if (p == null || hours <= 0f) return;
-        p.AddEnergy(-rate * hours);
-        p.AddAlertness(-rate * hours);
+        GameplayControls g = GameplayControls.Instance;
+        if (p == null || g == null || hours <= 0f) return;
+        p.AddNourishment(-g.playerHungerRate * hours);
+        p.AddHydration(-g.playerThirstRate * hours);
+        p.AddEnergy(-g.playerTirednessRate * hours);
+        p.AddAlertness(-g.playerTirednessRate * hours);
     }
 }
 

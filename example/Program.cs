@@ -1,0 +1,23 @@
+// The loader's part and the game's part: create the plug-in, Load it, start a world with a
+// player, then run game frames. Each argument (or line of standard input) is a key name pressed
+// for one frame, e.g. F7, F8, F9; "-" reads keys from standard input. Between presses, a game
+// minute passes.
+using UnityEngine;
+
+BepInEx.Paths.BepInExRootPath = Path.Combine(Path.GetTempPath(), "cd-example", "BepInEx");
+new CreatureDiscomforts.Plugin().Load();
+Player player = GameHost.Start();
+GameHost.Run(60f);
+
+IEnumerable<string> keys = args.Length == 1 && args[0] == "-"
+    ? Console.In.ReadToEnd().Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
+    : args;
+foreach (string key in keys)
+{
+    if (!Enum.TryParse(key, true, out KeyCode code)) { Console.WriteLine($"no key {key}"); continue; }
+    Console.WriteLine($"> {code}");
+    Input.Down.Add(code);
+    GameHost.Run(60f);
+}
+Console.WriteLine($"game time {SessionData.Instance.gameTime:F2}h, nourishment {player.nourishment:F2}, " +
+    $"hydration {player.hydration:F2}, energy {player.energy:F2}, money {GameplayController.Instance.money}");
