@@ -47,11 +47,17 @@ public static class GameHost
         Item("HeatPack", 1f, new RetailItemPreset { heat = 0.5f });
         Item("Splint", 1f, new RetailItemPreset());
 
+        Camera.main = new GameObject("Camera").AddComponent<Camera>();
+        return NewPlayer();
+    }
+
+    /// <summary>A new player at full needs, at home, who becomes Player.Instance.</summary>
+    public static Player NewPlayer()
+    {
         var player = new GameObject("Player").AddComponent<Player>();
         player.name = "Player";
         player.currentRoom = new NewRoom { name = "Bedroom" };
         player.currentGameLocation = new NewAddress { name = "Home", addressPreset = new AddressPreset { name = "Apartment" } };
-        Camera.main = new GameObject("Camera").AddComponent<Camera>();
         return player;
     }
 
