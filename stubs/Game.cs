@@ -172,7 +172,11 @@ public class NewRoom : Il2CppSystem.Object
 }
 public class NewGameLocation : Il2CppSystem.Object { public NewAddress thisAsAddress; }
 public class AddressPreset : UnityEngine.Object { }
-public class NewAddress : NewGameLocation { public string name; public AddressPreset addressPreset; public Company company; }
+public class NewAddress : NewGameLocation
+{
+    public NewAddress() { thisAsAddress = this; } // as the game's addresses are
+    public string name; public AddressPreset addressPreset; public Company company;
+}
 public class OccupationPreset : UnityEngine.Object { }
 public class Occupation : Il2CppSystem.Object { public Company employer; public OccupationPreset preset; public string name; }
 
