@@ -104,7 +104,7 @@ public static class Tiredness
 
                 Interactable locked = InteractionController.Instance?.lockedInInteraction;
                 if (player.spendingTimeMode && locked?.preset != null
-                    && locked.preset.specialCaseFlag == InteractablePreset.SpecialCase.sleepPosition)
+                    && locked.preset.specialCaseFlag == InteractablePreset.SpecialCase.bed)
                 {
                     // In bed, well rested only grows once energy is at 0.8 or more; with dt 1 hour
                     // that adds 0.5 well rested and 0.25 energy.
