@@ -17,6 +17,8 @@ public abstract class World
     {
         BepInEx.Paths.BepInExRootPath = Path.Combine(Root, "BepInEx");
         ManualLogSource.Logged += (_, line) => { lock (Lines) Lines.Add(line); };
+        // the companion smoking plug-in, installed beside this one
+        BepInEx.Unity.IL2CPP.IL2CPPChainloader.Instance.Plugins["Sclamy.ImprovedSmoking"] = new BepInEx.Unity.IL2CPP.PluginInfo();
         new Plugin().Load();
         GameHost.Start();
         GameHost.Run(1f);
