@@ -126,7 +126,6 @@ public class StatusController : MonoBehaviour
         damageIncomingMultiplier = damage; tripChanceDrunk = trip; disabledRecovery = noRecovery;
     }
 
-    public void StatusCheckEndOfFrame() => ForceStatusCheck();
 }
 
 public class RetailItemPreset : UnityEngine.Object

@@ -9,7 +9,6 @@ using SOD.Common;
 public class BodyTests : World
 {
     private static Settings Cfg => Plugin.Cfg;
-    private static bool Shown(string status) => NeedsTests.Shown(status);
 
     /// <summary>Runs with a sprain certain on any fall, then puts the chance back.</summary>
     private static void SureSprain(Action body)
@@ -53,15 +52,22 @@ public class BodyTests : World
         Assert.False(Shown("OutOfBreath"));
     }
 
+    /// <summary>A frame in the air at the given height, then a frame landed on the ground.</summary>
+    private void Fall(float metres, float? healthOnLanding = null)
+    {
+        Me.isGrounded = false;
+        Me.transform.position = new Vector3(0, metres, 0);
+        PlayerLoop.Frame(0.1f);
+        Me.transform.position = Vector3.zero;
+        if (healthOnLanding is float health) Me.currentHealth = health;
+        Me.isGrounded = true;
+        PlayerLoop.Frame(0.1f);
+    }
+
     [Fact]
     public void AHardLandingSprainsTheAnkle() => SureSprain(() =>
     {
-        Me.isGrounded = false;
-        Me.transform.position = new Vector3(0, 5, 0);
-        PlayerLoop.Frame(0.1f);
-        Me.transform.position = Vector3.zero;
-        Me.isGrounded = true;
-        PlayerLoop.Frame(0.1f);
+        Fall(5f);
 
         float now = SessionData.Instance.gameTime;
         Assert.InRange(Ankle.SprainedUntil, now + 24f * Cfg.SprainDays.Value, now + 36f * Cfg.SprainDays.Value);
@@ -73,13 +79,7 @@ public class BodyTests : World
     [Fact]
     public void NoSprainFromAShortDropOrWithSprainsOff() => SureSprain(() =>
     {
-        Me.isGrounded = false;
-        Me.transform.position = new Vector3(0, 0.8f, 0);
-        PlayerLoop.Frame(0.1f);
-        Me.transform.position = Vector3.zero;
-        Me.currentHealth = 0.8f; // hurt in the air, but a hop under a metre is no fall
-        Me.isGrounded = true;
-        PlayerLoop.Frame(0.1f);
+        Fall(0.8f, healthOnLanding: 0.8f); // hurt in the air, but a hop under a metre is no fall
 
         Cfg.Sprains.Value = false;
         try { Me.Trip(0.1f); PlayerLoop.Frame(0.1f); }

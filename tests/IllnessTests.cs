@@ -7,9 +7,6 @@ using CreatureDiscomforts.Model;
 /// </summary>
 public class IllnessTests : World
 {
-    private static bool Shown(string status) =>
-        StatusController.Instance.activeStatuses.Any(s => s.name == status);
-
     private static void Take(string preset)
     {
         GameHost.Hold(preset);

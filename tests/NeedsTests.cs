@@ -10,9 +10,6 @@ public class NeedsTests : World
 {
     private static Settings Cfg => Plugin.Cfg;
 
-    /// <summary>Whether the game shows the named status.</summary>
-    internal static bool Shown(string status) => StatusController.Instance.activeStatuses.Any(p => p.name == status);
-
     /// <summary>A new save's GameplayControls for the span of <paramref name="body"/>.</summary>
     private static void NewSave(Action<GameplayControls> body)
     {

@@ -10,8 +10,6 @@ public class RemedyTests : World
 {
     private static FirstPersonItemController Hands => FirstPersonItemController.Instance;
 
-    private static bool Shown(string status) => SubstanceTests.Shown(status);
-
     /// <summary>Hours of relief one use of the preset gives the symptom, from the press on.</summary>
     private static float Relief(string preset, string symptom)
     {

@@ -30,9 +30,6 @@ public class SubstanceTests : World
         PlayerLoop.Frame(0.1f);
     }
 
-    internal static bool Shown(string status) =>
-        StatusController.Instance.activeStatuses.Any(p => p.presetName == status);
-
     private static float Level(Substance s) => Substances.Level(s);
 
     [Fact]

@@ -47,6 +47,9 @@ public abstract class World
 
     protected static bool LoggedLine(string part) => Logged().Any(l => l.Contains(part));
 
+    /// <summary>Whether the game shows the named status.</summary>
+    protected static bool Shown(string status) => StatusController.Instance.activeStatuses.Any(p => p.name == status);
+
     /// <summary>Presses a key for one frame.</summary>
     protected static void Press(KeyCode key)
     {
