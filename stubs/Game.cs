@@ -125,7 +125,6 @@ public class StatusController : MonoBehaviour
         temperatureGainMultiplier = heat; movementSpeedMultiplier = speed; maxHealthMultiplier = health;
         damageIncomingMultiplier = damage; tripChanceDrunk = trip; disabledRecovery = noRecovery;
     }
-
 }
 
 public class RetailItemPreset : UnityEngine.Object
