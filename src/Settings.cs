@@ -470,9 +470,9 @@ public class Settings
             "Less for a smoker, when worn out or drunk. 0 turns this off.");
         BreathRecovery = config.Bind("Running", "BreathRecovery", 12f,
             "Real seconds to get your breath back from nothing while walking or standing. You can run again at half.");
-        BreathMode = config.Bind("Running", "BreathMode", CreatureDiscomforts.BreathMode.Conditions,
+        BreathMode = config.Bind("Running", "BreathMode", CreatureDiscomforts.BreathMode.Flat,
             "Off: never out of breath. Flat: BreathSeconds, less for smoker's, worn-out or drunk lungs. " +
-            "Conditions: like Flat, and much less again the worse your lungs are.");
+            "Conditions: whole lungs never run out of breath; the worse your lungs, the sooner they do.");
         DoctorFee = config.Bind("Pain", "DoctorFee", 100,
             "Crows a hospital doctor asks to strap a sprained ankle. 0: free; below 0: no such option.");
         SyncClinicFee = config.Bind("Pain", "SyncClinicFee", 200,

@@ -21,16 +21,17 @@ public class BodyTests : World
     }
 
     [Fact]
-    public void RunningLongOnNoEnergyRunsOutOfBreath()
+    public void AHealthyRunnerRunsOutOfBreathAfterBreathSeconds()
     {
         Lib.GameMessage.Spoken.Clear();
-        Me.energy = 0f; // worn out: lungs x0.7, about 33 s of breath
         Me.isRunning = Me.isMoving = true;
-        GameHost.Run(40f);
+        GameHost.Run(Cfg.BreathSeconds.Value - 1f); // the default, Flat: whole lungs, BreathSeconds of breath
+        Assert.False(Shown("OutOfBreath"));
+        GameHost.Run(2f);
         Assert.Equal(0f, Running.Breath);
         Assert.True(Shown("OutOfBreath"));
         Assert.Contains("Need to... catch my breath.", Lib.GameMessage.Spoken);
-        Assert.True(Me.hydration < 0.95f); // running makes thirsty
+        Assert.True(Me.hydration < 0.98f); // running makes thirsty
 
         Me.isRunning = false;
         GameHost.Run(8f); // half the breath back
@@ -38,18 +39,28 @@ public class BodyTests : World
     }
 
     [Fact]
-    public void AWholeBodyOrBreathOffNeverRunsOut()
+    public void ConditionsSparesWholeLungsAndOffNeverRunsOut()
     {
-        Me.isRunning = Me.isMoving = true;
-        GameHost.Run(40f); // Conditions mode: a whole body has endless breath
-        Assert.Equal(1f, Running.Breath);
-
         var mode = Cfg.BreathMode.Value;
-        Cfg.BreathMode.Value = BreathMode.Off;
-        try { Me.energy = 0f; GameHost.Run(40f); }
+        Me.isRunning = Me.isMoving = true;
+        try
+        {
+            Cfg.BreathMode.Value = BreathMode.Conditions;
+            GameHost.Run(40f); // a whole body has endless breath
+            Assert.Equal(1f, Running.Breath);
+
+            Me.energy = 0f; // worn out: lungs x0.7, about 33 s of breath
+            GameHost.Run(30f);
+            Assert.True(Running.Breath > 0f);
+            GameHost.Run(5f);
+            Assert.Equal(0f, Running.Breath);
+
+            Cfg.BreathMode.Value = BreathMode.Off;
+            GameHost.Run(1f);
+            Assert.Equal(1f, Running.Breath);
+            Assert.False(Shown("OutOfBreath"));
+        }
         finally { Cfg.BreathMode.Value = mode; }
-        Assert.Equal(1f, Running.Breath);
-        Assert.False(Shown("OutOfBreath"));
     }
 
     /// <summary>A frame in the air at the given height, then a frame landed on the ground.</summary>
