@@ -27,6 +27,7 @@ public class Plugin : BasePlugin
         InstallHotkeys();
         Model.Illness.Install();
         Effects.Doctor.Install();
+        QuickMenuHook.Install();
         Log.LogInfo($"{"Creature Discomforts"} {"1.4.0"} loaded.");
     }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using BepInEx.Unity.IL2CPP;
 using CreatureDiscomforts.Effects;
 using CreatureDiscomforts.Model;
 using CreatureDiscomforts.Survey;
@@ -10,6 +12,23 @@ namespace CreatureDiscomforts;
     /// <summary>Debug entries offered through the quick menu.</summary>
     internal static class QuickMenuHook
     {
+        /// <summary>The quick-menu plug-in's id, as the loader lists it.</summary>
+        private const string QuickMenuPlugin = "Tobrek.QuickMenu";
+
+        /// <summary>Hands every entry to the quick-menu plug-in, when it is loaded.</summary>
+        public static void Install()
+        {
+            if (IL2CPPChainloader.Instance.Plugins.ContainsKey(QuickMenuPlugin)) Register();
+        }
+
+        /// <summary>Kept apart, so nothing of the quick menu runs without that plug-in.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void Register()
+        {
+            foreach (var (id, label, action) in Entries()) QuickMenu.Menu.Add(id, label, action);
+            Plugin.Log.LogInfo("[me] quick menu: entries added");
+        }
+
         /// <summary>The entry's label, shown only while the quick menu is enabled.</summary>
         private static Func<string> Debug(string label) => () =>
             Plugin.Cfg.QuickMenu.Value ? label : null!;

@@ -98,4 +98,13 @@ public class DoctorTests : SaveWorld
             Doctor.Install();
         }
     }
+
+    [Fact]
+    public void TheOptionsArePlacedInBothDialogAddOns()
+    {
+        Assert.Equal(new[] { Doctor.Name, Doctor.SyncName }, DialogUIRework.TabbedDialogUI.Tabs["Medical"]);
+        Assert.Equal(new[] { Doctor.Name, Doctor.SyncName }, DialogFramework.Topics.Placed["money"]);
+        Assert.Equal(DialogFramework.PinPriority.High, DialogFramework.Topics.Pins[Doctor.Name]);
+        Assert.Equal(DialogFramework.PinPriority.High, DialogFramework.Topics.Pins[Doctor.SyncName]);
+    }
 }

@@ -81,4 +81,19 @@ public class HotkeyTests : World
         }
         finally { Plugin.Cfg.MoneyKey.Value = KeyCode.None; }
     }
+
+    [Fact]
+    public void QuickMenuListsTheEntriesWhileOnAndChoosingMoneyGivesTenThousand()
+    {
+        Assert.Empty(QuickMenu.Menu.Open()); // QuickMenu is off by default
+        Plugin.Cfg.QuickMenu.Value = true;
+        try
+        {
+            Assert.Equal(new[] { "CD: self survey", "CD: needs panel", "CD: shop survey", "CD: cold +0.2",
+                "CD: habits +0.35", "CD: +10000 money" }, QuickMenu.Menu.Open());
+            Assert.True(QuickMenu.Menu.Choose("CD: +10000 money"));
+            Assert.Equal(10_500, GameplayController.Instance.money);
+        }
+        finally { Plugin.Cfg.QuickMenu.Value = false; }
+    }
 }

@@ -5,7 +5,7 @@ using SOD.Common;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// The loader's part once per run (Plugin.Load, a world), then per test a new player at full
+/// The loader's part once per run (installed plug-ins, Plugin.Load, a world), then per test a new player at full
 /// needs, a new game for the plug-in's state, and the log of what the test did.
 /// </summary>
 public abstract class World
@@ -19,6 +19,10 @@ public abstract class World
         ManualLogSource.Logged += (_, line) => { lock (Lines) Lines.Add(line); };
         // the companion smoking plug-in, installed beside this one
         BepInEx.Unity.IL2CPP.IL2CPPChainloader.Instance.Plugins["Sclamy.ImprovedSmoking"] = new BepInEx.Unity.IL2CPP.PluginInfo();
+        // the quick menu and the two dialog add-ons, installed too
+        BepInEx.Unity.IL2CPP.IL2CPPChainloader.Instance.Plugins["Tobrek.QuickMenu"] = new BepInEx.Unity.IL2CPP.PluginInfo();
+        foreach (string addOn in new[] { "DialogUIRework", "DialogFramework" })
+            System.Reflection.Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, addOn + ".dll"));
         new Plugin().Load();
         GameHost.Start();
         GameHost.Run(1f);
