@@ -1,7 +1,7 @@
 // The loader's part and the game's part: create the plug-in, Load it, start a world with a
 // player, then run game frames. Each argument (or line of standard input) is a key name pressed
 // for one frame, e.g. F7, F8, F9, or G to open the quick menu; "-" reads keys from standard
-// input. Between presses, a game minute passes.
+// input. Between presses, a game hour passes.
 using UnityEngine;
 
 BepInEx.Paths.BepInExRootPath = Path.Combine(Path.GetTempPath(), "cd-example", "BepInEx");
@@ -24,6 +24,9 @@ foreach (string key in keys)
     // G opens the quick menu
     if (code == KeyCode.G) Console.WriteLine($"quick menu: {string.Join(" | ", QuickMenu.Menu.Open())}");
     GameHost.Run(60f);
+    // what the last frame drew, e.g. the needs overlay after F8
+    if (GUI.Drawn.Count > 0) Console.WriteLine(string.Join(Environment.NewLine, GUI.Drawn));
+    GUI.Drawn.Clear();
 }
 Console.WriteLine($"game time {SessionData.Instance.gameTime:F2}h, nourishment {player.nourishment:F2}, " +
     $"hydration {player.hydration:F2}, energy {player.energy:F2}, money {GameplayController.Instance.money}");

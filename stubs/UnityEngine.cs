@@ -206,6 +206,7 @@ namespace UnityEngine
         public static void Frame(float dt)
         {
             Time.Advance(dt);
+            GUI.Drawn.Clear();
             var behaviours = GameObject.All.SelectMany(g => g.Components).OfType<MonoBehaviour>().Where(b => b.enabled).ToList();
             foreach (var method in new[] { "Update", "OnGUI" })
                 foreach (var b in behaviours)
@@ -251,7 +252,7 @@ namespace UnityEngine
     public static class GUI
     {
         public static GUISkin skin { get; set; } = new();
-        /// <summary>What was drawn since the host last cleared it.</summary>
+        /// <summary>What the last frame drew; each frame starts it anew.</summary>
         public static readonly List<string> Drawn = new();
         public static void Box(Rect position, string text) => Drawn.Add("box " + text);
         public static void Label(Rect position, string text, GUIStyle style) => Drawn.Add(text);
