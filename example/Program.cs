@@ -26,7 +26,6 @@ foreach (string key in keys)
     GameHost.Run(60f);
     // what the last frame drew, e.g. the needs overlay after F8
     if (GUI.Drawn.Count > 0) Console.WriteLine(string.Join(Environment.NewLine, GUI.Drawn));
-    GUI.Drawn.Clear();
 }
 Console.WriteLine($"game time {SessionData.Instance.gameTime:F2}h, nourishment {player.nourishment:F2}, " +
     $"hydration {player.hydration:F2}, energy {player.energy:F2}, money {GameplayController.Instance.money}");
