@@ -260,6 +260,7 @@ public static class Illness
         catch (Exception ex)
         {
             Plugin.Log.LogError($"[me] unreadable save data, starting healthy: {ex.Message}");
+            Sleeper.Roll(); // ...and as a new sleeper, not the last game's
         }
     }
 

@@ -53,11 +53,12 @@ namespace CreatureDiscomforts.Survey;
             // The active render texture is remembered so the finally block can restore it for the
             // game's rendering.
             var prev = RenderTexture.active;
+            Texture2D? copy = null;
             try
             {
                 Graphics.Blit(tex, rt);
                 RenderTexture.active = rt;
-                var copy = new Texture2D((int)r.width, (int)r.height, TextureFormat.RGBA32, false);
+                copy = new Texture2D((int)r.width, (int)r.height, TextureFormat.RGBA32, false);
                 // ReadPixels copies from the active render texture, so it must come after the
                 // assignment above.
                 copy.ReadPixels(r, 0, 0);
@@ -70,6 +71,8 @@ namespace CreatureDiscomforts.Survey;
                 // active.
                 RenderTexture.active = prev;
                 RenderTexture.ReleaseTemporary(rt);
+                // The copy is a native texture too, needed only until its PNG bytes are made.
+                if (copy != null) UnityEngine.Object.Destroy(copy);
             }
         }
     }
