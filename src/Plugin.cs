@@ -7,7 +7,7 @@ using SOD.Common;
 
 namespace CreatureDiscomforts;
 
-[BepInPlugin("melvaro.creaturediscomforts", "Creature Discomforts", "1.4.0")]
+[BepInPlugin(PluginInfo.Guid, PluginInfo.Name, PluginInfo.Version)]
 [BepInDependency("Venomaus.SOD.Common", BepInDependency.DependencyFlags.HardDependency)]
 [BepInDependency("Venomaus.SOD.QoL", BepInDependency.DependencyFlags.SoftDependency)]
 public class Plugin : BasePlugin
@@ -22,13 +22,13 @@ public class Plugin : BasePlugin
         // Set first so every later step can log through the static.
         Log = base.Log;
         Cfg = new Settings(base.Config);
-        _harmony = new HarmonyLib.Harmony("melvaro.creaturediscomforts");
+        _harmony = new HarmonyLib.Harmony(PluginInfo.Guid);
         _harmony.PatchAll();
         InstallHotkeys();
         Model.Illness.Install();
         Effects.Doctor.Install();
         QuickMenuHook.Install();
-        Log.LogInfo($"{"Creature Discomforts"} {"1.4.0"} loaded.");
+        Log.LogInfo($"{PluginInfo.Name} {PluginInfo.Version} loaded.");
     }
 
     private static void InstallHotkeys()
@@ -36,7 +36,7 @@ public class Plugin : BasePlugin
         // Must run before AddComponent below, since IL2CPP cannot attach a managed type that has
         // not been registered.
         ClassInjector.RegisterTypeInIl2Cpp<Effects.Heartbeat>();
-        var go = new GameObject("Creature DiscomfortsHotkeys");
+        var go = new GameObject(PluginInfo.Name + "Hotkeys");
         // Keeps the object alive across scene loads, so hotkeys and periodic updates keep running.
         UnityEngine.Object.DontDestroyOnLoad(go);
         go.hideFlags = HideFlags.HideAndDontSave;

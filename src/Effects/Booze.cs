@@ -91,8 +91,8 @@ public static class Booze
         {
             if (preset == null) continue;
 
-            if (((UnityEngine.Object)preset).name == "Drunk") _drunk = preset;
-            else if (((UnityEngine.Object)preset).name == "Cold") _cold = preset;
+            if (preset.name == "Drunk") _drunk = preset;
+            else if (preset.name == "Cold") _cold = preset;
         }
         // Set before the Drunk check, so a game without Drunk is not searched again every frame.
         _ready = true;

@@ -326,7 +326,7 @@ namespace CreatureDiscomforts.Effects
             }
 
             Ankle.DoctorStrapped();
-            Plugin.Log.LogInfo($"[me] doctor {(doctor as Human)?.GetCitizenName() ?? "?"} strapped the ankle for {fee} ({place})");
+            Plugin.Log.LogInfo($"[me] doctor {doctor?.GetCitizenName() ?? "?"} strapped the ankle for {fee} ({place})");
             return (sync
                 ? "Not what we usually do here, but an ankle is simpler than a spine. Sit down."
                 : redo ? "Whoever put this splint on meant well. Let me redo it." : "Nothing broken, just a bad sprain. Let me strap it.") +

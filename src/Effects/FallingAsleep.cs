@@ -414,11 +414,11 @@ public static class FallingAsleep
     private static float Difficulty(Player player, SessionData session, List<Reason> reasons)
     {
         // Wide awake: the more rested, the longer it takes.
-        if (((Human)player).energy > RestedAbove)
+        if (player.energy > RestedAbove)
         {
             // k runs 0 at RestedAbove to 1 at full energy; energy 0.8 gives (0.8 - 0.6) / 0.4 =
             // 0.5, weight 3.
-            float k = (((Human)player).energy - RestedAbove) / (1f - RestedAbove);
+            float k = (player.energy - RestedAbove) / (1f - RestedAbove);
             Bay(6f * k, "Wide awake. Great.", "Stared at the ceiling for hours.");
         }
 
@@ -426,21 +426,21 @@ public static class FallingAsleep
         if (caffeine > 0f) Bay(caffeine, "My heart's tap dancing.", "That last coffee was a mistake.");
 
         // A relieved hurt does not keep you up.
-        if (!Remedies.Relieved("Headache") && ((Human)player).headache > RestlessAfterHours)
-            Bay(2f * Mathf.Clamp01(((Human)player).headache),
+        if (!Remedies.Relieved("Headache") && player.headache > 0.1f)
+            Bay(2f * Mathf.Clamp01(player.headache),
                 "Feels like someone's drilling behind my eyes.", "Spent half the night counting the throbs.");
         if (!Remedies.Relieved("Leg")
-            && (Ankle.SprainedUntil > 0f || ((Human)player).brokenLeg > 0f))
+            && (Ankle.SprainedUntil > 0f || player.brokenLeg > 0f))
             Bay(1.5f, "Every time I turn over, the leg reminds me.", "My leg and I had a long night.");
 
         if (Starvation.IsStarving) Bay(2f, "My stomach won't shut up.", "Dreamt about pancakes all night.");
-        else if (((Human)player).nourishment < 0.2f) Bay(1f, "My stomach won't shut up.", "Dreamt about pancakes all night.");
+        else if (player.nourishment < 0.2f) Bay(1f, "My stomach won't shut up.", "Dreamt about pancakes all night.");
 
         if (Starvation.IsParched) Bay(2f, "Tongue like sandpaper.", "Woke up with a mouth like a desert.");
-        else if (((Human)player).hydration < 0.2f) Bay(1f, "Tongue like sandpaper.", "Woke up with a mouth like a desert.");
+        else if (player.hydration < 0.2f) Bay(1f, "Tongue like sandpaper.", "Woke up with a mouth like a desert.");
 
         Bay(2f * Illness.Coldness(player), "Can't feel my toes.", "Spent the night shivering.");
-        if (((Human)player).wet > 0.3f) Bay(1f, "Like sleeping in a puddle.", "Slept like a drowned rat.");
+        if (player.wet > 0.3f) Bay(1f, "Like sleeping in a puddle.", "Slept like a drowned rat.");
 
         // Withdrawal keeps you up.
         foreach (Substance s in Addiction.Tracked)
@@ -512,8 +512,8 @@ public static class FallingAsleep
     private static float Ease(Player player, SessionData session)
     {
         // The more tired, the easier.
-        float ease = 1f + 2f * (1f - Mathf.Clamp01(((Human)player).energy));
-        ease *= 1f + 2f * Mathf.Clamp01(((Human)player).drunk);
+        float ease = 1f + 2f * (1f - Mathf.Clamp01(player.energy));
+        ease *= 1f + 2f * Mathf.Clamp01(player.drunk);
 
         // A sleeping pill in you puts you out quickly.
         float active = Substances.ActiveAt(Substance.SleepingPills);
@@ -549,7 +549,7 @@ public static class FallingAsleep
             if (w > _worstWeight) { _worstWeight = w; _worstLine = line; }
         }
 
-        Spoil(Mathf.Clamp01(((Human)player).drunk), "Slept like the dead. Didn't rest like it.");
+        Spoil(Mathf.Clamp01(player.drunk), "Slept like the dead. Didn't rest like it.");
 
         float stimulation = Substances.Stimulation();
         float caffeine = Substances.ActiveAt(Substance.Caffeine);
@@ -563,9 +563,9 @@ public static class FallingAsleep
         }
 
         if (!Remedies.Relieved("Headache"))
-            Spoil(0.5f * Mathf.Clamp01(((Human)player).headache), "That headache woke me every hour.");
+            Spoil(0.5f * Mathf.Clamp01(player.headache), "That headache woke me every hour.");
         if (!Remedies.Relieved("Leg")
-            && (Ankle.SprainedUntil > 0f || ((Human)player).brokenLeg > 0f))
+            && (Ankle.SprainedUntil > 0f || player.brokenLeg > 0f))
             Spoil(0.5f, "The leg kept waking me.");
         Spoil(Illness.Coldness(player), "Teeth chattering all night.");
 

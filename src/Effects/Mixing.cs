@@ -128,7 +128,7 @@ public static class Mixing
 
         // With no nausea configured there is nothing to wait for, so the notice goes out as soon
         // as the overlap starts.
-        bool folded = perHour <= 0f || _codeineNausea >= SickAbove && player.sick > SickAbove;
+        bool folded = perHour <= 0f || _codeineNausea >= MixSpeakAfter && player.sick > SickAbove;
         if (!_codeineTold && folded)
         {
             _codeineTold = true;
@@ -152,7 +152,7 @@ public static class Mixing
         _pillsArmed = false;
         KnockOut($"alcohol and sleeping pills (drunk {player.drunk:F2}, " +
                  $"pills {Substances.Level(Substance.SleepingPills):F2})",
-            "The floor's tilting...", nausea: 0.5f, cause: "alcohol-and-sleeping-pills");
+            "The floor's tilting...", nausea: BlackoutNausea, cause: Knockouts.AlcoholAndSleepingPills);
     }
 
     /// <summary>Drain the player's energy, arm a blackout a little later and say

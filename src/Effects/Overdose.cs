@@ -93,12 +93,12 @@ public static class Overdose
         float knockoutAt = At(cfg.CodeineKnockoutAbove.Value, Substance.Codeine);
         Knockout(codeine, knockoutAt, ref _codeineArmed,
             $"codeine overdose ({codeine:F2})", "Everything's going dark...", CodeineKnockoutNausea,
-            "codeine-overdose");
+            Knockouts.CodeineOverdose);
 
         float pillsAt = At(cfg.SleepingPillsKnockoutAbove.Value, Substance.SleepingPills);
         Knockout(sleepingPills, pillsAt, ref _pillsArmed,
             $"sleeping pills overdose ({sleepingPills:F2})", "Can't... keep my eyes open...", 0,
-            "sleeping-pills-overdose");
+            Knockouts.SleepingPillsOverdose);
     }
 
     private static float At(float configured, Substance s) =>

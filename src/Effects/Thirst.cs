@@ -25,7 +25,7 @@ public static class Thirst
         var g = GameplayControls.Instance;
         // Comparing native pointers lets a new save's GameplayControls get the rate again while
         // repeated calls on the same instance do nothing.
-        if (g == null || unchecked((nint)g.Pointer) == _appliedTo) return;
+        if (g == null || g.Pointer == _appliedTo) return;
         _appliedTo = g.Pointer;
 
         if (float.IsNaN(_vanillaThirst)) _vanillaThirst = g.playerThirstRate;

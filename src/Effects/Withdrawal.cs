@@ -235,7 +235,7 @@ public static class Withdrawal
                 }
                 break;
             case Substance.Codeine:
-                if (!last) headache = DangerousAbove;
+                if (!last) headache = 0.7f;
                 else
                 {
                     headache = 0.8f + 0.8f * Addiction.Habit(Substance.Codeine);
