@@ -335,8 +335,8 @@ namespace UnityEngine
             var png = new MemoryStream();
             png.Write(Signature);
             var ihdr = new byte[13];
-            Big(ihdr, 0, (uint)tex.width);
-            Big(ihdr, 4, (uint)tex.height);
+            WriteBigEndian(ihdr, 0, (uint)tex.width);
+            WriteBigEndian(ihdr, 4, (uint)tex.height);
             ihdr[8] = 8; ihdr[9] = 6; // 8 bits, RGBA
             Chunk(png, "IHDR", ihdr);
             Chunk(png, "IDAT", packed.ToArray());
@@ -344,7 +344,7 @@ namespace UnityEngine
             return png.ToArray();
         }
 
-        private static void Big(byte[] b, int at, uint v)
+        private static void WriteBigEndian(byte[] b, int at, uint v)
         {
             b[at] = (byte)(v >> 24); b[at + 1] = (byte)(v >> 16); b[at + 2] = (byte)(v >> 8); b[at + 3] = (byte)v;
         }
@@ -352,12 +352,12 @@ namespace UnityEngine
         private static void Chunk(Stream s, string type, byte[] data)
         {
             var head = new byte[8];
-            Big(head, 0, (uint)data.Length);
+            WriteBigEndian(head, 0, (uint)data.Length);
             for (int i = 0; i < 4; i++) head[4 + i] = (byte)type[i];
             s.Write(head);
             s.Write(data);
             var crc = new byte[4];
-            Big(crc, 0, Crc(head.Skip(4).Concat(data)));
+            WriteBigEndian(crc, 0, Crc(head.Skip(4).Concat(data)));
             s.Write(crc);
         }
 

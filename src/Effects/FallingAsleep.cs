@@ -316,13 +316,13 @@ public static class FallingAsleep
             return null;
 
         string worst;
-        float bedQuality = PlaceQuality(player, out worst);
-        float restored = Rest(player, hours, bedQuality);
+        float placeQuality = PlaceQuality(player, out worst);
+        float restored = Rest(player, hours, placeQuality);
         Pain.WokeUp(player, hours, woken);
 
-        string line = WakeLine(bedQuality, worst);
+        string line = WakeLine(placeQuality, worst);
         Plugin.Log.LogInfo($"[me] napped {hours * 60f:0} min outside bed{(woken ? ", woken" : "")}: "
-                           + $"quality {Mathf.Min(bedQuality, SittingQuality):F2}, "
+                           + $"quality {Mathf.Min(placeQuality, SittingQuality):F2}, "
                            + $"energy +{restored:F2}, \"{line}\"");
         return line;
     }
@@ -337,11 +337,11 @@ public static class FallingAsleep
         if (player == null || SessionData.Instance == null || hours <= 0f || float.IsNaN(hours)) return;
 
         string worst;
-        float bedQuality = PlaceQuality(player, out worst);
+        float placeQuality = PlaceQuality(player, out worst);
         // The doze keeps its single worst place; energy adds up across every call until
         // WokeFromDoze clears it.
-        if (bedQuality < _dozeQuality) { _dozeQuality = bedQuality; _dozeWorst = worst; }
-        _dozeEnergy += Rest(player, hours, bedQuality);
+        if (placeQuality < _dozeQuality) { _dozeQuality = placeQuality; _dozeWorst = worst; }
+        _dozeEnergy += Rest(player, hours, placeQuality);
     }
 
     /// <summary>
@@ -386,7 +386,7 @@ public static class FallingAsleep
     /// <summary>
     /// Energy for sleeping outside a bed, at no better than SittingQuality.
     /// </summary>
-    private static float Rest(Player player, float hours, float bedQuality)
+    private static float Rest(Player player, float hours, float placeQuality)
     {
         float nightHours = Plugin.Cfg.SleepHoursToRest.Value;
         // With no configured night length a full hour restores a quarter of that quality; e.g. 8 h
@@ -394,17 +394,17 @@ public static class FallingAsleep
         float perHour = nightHours > 0f ? 1f / nightHours : 0.25f;
         // The place's quality is capped at SittingQuality, so even a perfect spot rests at most
         // 0.6 of a bed's rate.
-        float restored = Mathf.Min(bedQuality, SittingQuality) * perHour * hours;
+        float restored = Mathf.Min(placeQuality, SittingQuality) * perHour * hours;
         player.AddEnergy(restored);
         Pain.Napped(hours);
         return restored;
     }
 
-    private static string WakeLine(float bedQuality, string worst)
+    private static string WakeLine(float placeQuality, string worst)
     {
         // The place's own complaint is quoted only when it pulled quality below the sitting cap;
         // otherwise the generic neck line.
-        return bedQuality < SittingQuality && worst != null ? worst : "My neck's killing me.";
+        return placeQuality < SittingQuality && worst != null ? worst : "My neck's killing me.";
     }
 
     /// <summary>
@@ -419,28 +419,28 @@ public static class FallingAsleep
             // k runs 0 at RestedAbove to 1 at full energy; energy 0.8 gives (0.8 - 0.6) / 0.4 =
             // 0.5, weight 3.
             float k = (player.energy - RestedAbove) / (1f - RestedAbove);
-            Bay(6f * k, "Wide awake. Great.", "Stared at the ceiling for hours.");
+            AddReason(6f * k, "Wide awake. Great.", "Stared at the ceiling for hours.");
         }
 
         float caffeine = CaffeineWeight();
-        if (caffeine > 0f) Bay(caffeine, "My heart's tap dancing.", "That last coffee was a mistake.");
+        if (caffeine > 0f) AddReason(caffeine, "My heart's tap dancing.", "That last coffee was a mistake.");
 
         // A relieved hurt does not keep you up.
         if (!Remedies.Relieved("Headache") && player.headache > 0.1f)
-            Bay(2f * Mathf.Clamp01(player.headache),
+            AddReason(2f * Mathf.Clamp01(player.headache),
                 "Feels like someone's drilling behind my eyes.", "Spent half the night counting the throbs.");
         if (!Remedies.Relieved("Leg")
             && (Ankle.SprainedUntil > 0f || player.brokenLeg > 0f))
-            Bay(1.5f, "Every time I turn over, the leg reminds me.", "My leg and I had a long night.");
+            AddReason(1.5f, "Every time I turn over, the leg reminds me.", "My leg and I had a long night.");
 
-        if (Starvation.IsStarving) Bay(2f, "My stomach won't shut up.", "Dreamt about pancakes all night.");
-        else if (player.nourishment < 0.2f) Bay(1f, "My stomach won't shut up.", "Dreamt about pancakes all night.");
+        if (Starvation.IsStarving) AddReason(2f, "My stomach won't shut up.", "Dreamt about pancakes all night.");
+        else if (player.nourishment < 0.2f) AddReason(1f, "My stomach won't shut up.", "Dreamt about pancakes all night.");
 
-        if (Starvation.IsParched) Bay(2f, "Tongue like sandpaper.", "Woke up with a mouth like a desert.");
-        else if (player.hydration < 0.2f) Bay(1f, "Tongue like sandpaper.", "Woke up with a mouth like a desert.");
+        if (Starvation.IsParched) AddReason(2f, "Tongue like sandpaper.", "Woke up with a mouth like a desert.");
+        else if (player.hydration < 0.2f) AddReason(1f, "Tongue like sandpaper.", "Woke up with a mouth like a desert.");
 
-        Bay(2f * Illness.Coldness(player), "Can't feel my toes.", "Spent the night shivering.");
-        if (player.wet > 0.3f) Bay(1f, "Like sleeping in a puddle.", "Slept like a drowned rat.");
+        AddReason(2f * Illness.Coldness(player), "Can't feel my toes.", "Spent the night shivering.");
+        if (player.wet > 0.3f) AddReason(1f, "Like sleeping in a puddle.", "Slept like a drowned rat.");
 
         // Withdrawal keeps you up.
         foreach (Substance s in Addiction.Tracked)
@@ -450,7 +450,7 @@ public static class FallingAsleep
             // Withdrawal weighs 3, a craving 1, less than that nothing; caffeine is counted once,
             // through CaffeineWeight.
             float weight = w >= Plugin.Cfg.WithdrawalAt.Value ? 3f : w >= Plugin.Cfg.CravingAt.Value ? 1f : 0f;
-            Bay(weight, s switch
+            AddReason(weight, s switch
             {
                 Substance.Nicotine => "I'd kill for a cigarette. Figure of speech.",
                 Substance.Alcohol => "One drink. Just to take the edge off.",
@@ -461,19 +461,19 @@ public static class FallingAsleep
         }
 
         // Bright and blue.
-        if (_light > 0f) Bay(1.5f * _light, "Bright as an interrogation room in here.", "Lay there under a spotlight like a suspect.");
-        if (_screen > 0f) Bay(1f * _screen, "The cruncher's staring at me.", "That cruncher hummed all night.");
+        if (_light > 0f) AddReason(1.5f * _light, "Bright as an interrogation room in here.", "Lay there under a spotlight like a suspect.");
+        if (_screen > 0f) AddReason(1f * _screen, "The cruncher's staring at me.", "That cruncher hummed all night.");
 
         // Noise: a TV or music, unless that is what helps you under.
         if (_tv > 0f && !Sleeper.TvHelps)
-            Bay(2f * _tv, "That TV won't shut up.", "Dreamt in commercials.");
-        if (_music && !Sleeper.MusicHelps) Bay(2f, "Not exactly a lullaby.", "That tune went round my head for hours.");
+            AddReason(2f * _tv, "That TV won't shut up.", "Dreamt in commercials.");
+        if (_music && !Sleeper.MusicHelps) AddReason(2f, "Not exactly a lullaby.", "That tune went round my head for hours.");
 
         // The wrong hour.
         if (Sleeper.HourFit(session.decimalClock) < 0f)
         {
-            if (Sleeper.Chronotype == Chronotype.Evening) Bay(2f, "It's barely dark.", "Stared at the ceiling for hours.");
-            else Bay(2f, "The sun's up. So am I.", "Sleeping through the day never works for me.");
+            if (Sleeper.Chronotype == Chronotype.Evening) AddReason(2f, "It's barely dark.", "Stared at the ceiling for hours.");
+            else AddReason(2f, "The sun's up. So am I.", "Sleeping through the day never works for me.");
         }
 
         float total = 0f;
@@ -481,7 +481,7 @@ public static class FallingAsleep
         return total;
 
         // Zero and negative weights are dropped so they never win as the reason given.
-        void Bay(float w, string line, string after = "Stared at the ceiling for hours.")
+        void AddReason(float w, string line, string after = "Stared at the ceiling for hours.")
         {
             if (w > 0f) reasons.Add(new Reason(w, line, after));
         }
@@ -670,9 +670,7 @@ public static class FallingAsleep
                     foreach (Interactable io in node.interactables)
                     {
                         if (io?.preset == null || !io.sw0) continue;
-                        bool computer = io.preset.isComputer;
-
-                        if (computer) _screen = Mathf.Max(_screen, Near(io, ScreenFar));
+                        if (io.preset.isComputer) _screen = Mathf.Max(_screen, Near(io, ScreenFar));
 
                         Noisy noise = Noise(io.preset);
                         if (noise == Noisy.Music) _music = true;

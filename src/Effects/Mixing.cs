@@ -128,8 +128,8 @@ public static class Mixing
 
         // With no nausea configured there is nothing to wait for, so the notice goes out as soon
         // as the overlap starts.
-        bool folded = perHour <= 0f || _codeineNausea >= MixSpeakAfter && player.sick > SickAbove;
-        if (!_codeineTold && folded)
+        bool sickEnough = perHour <= 0f || _codeineNausea >= MixSpeakAfter && player.sick > SickAbove;
+        if (!_codeineTold && sickEnough)
         {
             _codeineTold = true;
             Tell($"alcohol and codeine are making you sick (drunk {drunk:F2}, codeine {codeine:F2})",

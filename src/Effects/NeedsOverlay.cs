@@ -141,18 +141,18 @@ public static class NeedsOverlay
         }
         sb.AppendLine();
         sb.AppendLine("habit     caf  nic  alc  cod  pil");
-        sb.AppendLine("  have " + Addicts(Addiction.Habit));
-        sb.AppendLine("  need " + Addicts(Addiction.Withdrawal));
+        sb.AppendLine("  have " + HabitColumns(Addiction.Habit));
+        sb.AppendLine("  need " + HabitColumns(Addiction.Withdrawal));
         if (Events.Count > 0)
         {
             sb.AppendLine();
-            foreach (string at in Events) sb.AppendLine($"<color=#aaaaaa>{at}</color>");
+            foreach (string jump in Events) sb.AppendLine($"<color=#aaaaaa>{jump}</color>");
         }
         // One frame between sample and draw; the values don't move that fast.
         _text = sb.ToString();
     }
 
-    private static string Addicts(Func<Substance, float> read)
+    private static string HabitColumns(Func<Substance, float> read)
     {
         var sb = new StringBuilder("  ");
         // Columns follow Addiction.Tracked, which must stay in step with the header line above.

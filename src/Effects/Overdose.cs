@@ -67,17 +67,17 @@ public static class Overdose
         float codeineAt = At(cfg.CodeineOverdoseAbove.Value, Substance.Codeine);
 
         // within 10% of the threshold on the way off, or it flickers
-        bool jittry = Jittery.Active, codeineOn = CodeineOverdose.Active;
+        bool jitteryOn = Jittery.Active, codeineOn = CodeineOverdose.Active;
         // The single | makes both Set calls run every tick, where || would skip codeine whenever
         // caffeine changed.
-        bool changed = Jittery.Set(Over(caffeine, jitteryAt, jittry), $"at caffeine {caffeine:F2}")
+        bool changed = Jittery.Set(Over(caffeine, jitteryAt, jitteryOn), $"at caffeine {caffeine:F2}")
                      | CodeineOverdose.Set(Over(codeine, codeineAt, codeineOn), $"at codeine {codeine:F2}");
         // The forced check runs the StatusCheck prefix, so the game sees the change at once.
         if (changed) StatusController.Instance?.ForceStatusCheck();
 
         // Compared with the values read before Set, so each line is spoken only when a status
         // turns on.
-        if (Jittery.Active && !jittry) Voice.Say("My hands won't stop shaking.");
+        if (Jittery.Active && !jitteryOn) Voice.Say("My hands won't stop shaking.");
         if (CodeineOverdose.Active && !codeineOn) Voice.Say("I took too many of those.");
 
         if (dt <= 0 || p.isDead || p.playerKOInProgress) return;

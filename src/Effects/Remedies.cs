@@ -28,8 +28,8 @@ public static class Remedies
     /// </summary>
     public static bool Relieved(string symptom)
     {
-        var now = SessionData.Instance;
-        return now != null && _until.TryGetValue(symptom, out var until) && now.gameTime < until;
+        var session = SessionData.Instance;
+        return session != null && _until.TryGetValue(symptom, out var until) && session.gameTime < until;
     }
 
     // Saved with the game, so a save mid-headache keeps its help.
@@ -89,27 +89,27 @@ public static class Remedies
     private static void Took(string presetName)
     {
         var remedy = All.FirstOrDefault(r => r.Preset == presetName);
-        var now = SessionData.Instance;
-        if (remedy == null || now == null) return;
+        var session = SessionData.Instance;
+        if (remedy == null || session == null) return;
 
-        var time = now.gameTime;
+        var time = session.gameTime;
         if (!_doses.TryGetValue(presetName, out var doses)) _doses[presetName] = doses = new();
         // Drops doses older than the window, as well as any dose stamped after the current time,
         // such as one kept from a save when game time is now earlier.
         doses.RemoveAll(t => t < time - ToleranceWindow || t > time);
-        var vying = doses.Count;             // earlier doses still counting against this one
+        var earlierDoses = doses.Count;      // earlier doses still counting against this one
         doses.Add(time);
 
         // Painkillers with two doses still counting: 4 × 0.67² ≈ 1.8 h. With four doses, 0.67⁴ ≈
         // 0.20 is raised to the 0.25 floor, giving 1 h.
-        var hours = remedy.Hours * Math.Max(MinEffect, (float)Math.Pow(TolerancePerDose, vying));
+        var hours = remedy.Hours * Math.Max(MinEffect, (float)Math.Pow(TolerancePerDose, earlierDoses));
         if (remedy.Preset is "Painkillers" or "CoughMedicine") hours *= Addiction.CodeineRelief();
         var until = time + hours;
         foreach (var symptom in remedy.Relieves) _until[symptom] = until;
 
         // The cough medicine costs a little energy.
         if (remedy.Energy != 0) Player.Instance?.AddEnergy(remedy.Energy);
-        Plugin.Log.LogInfo($"[me] took {presetName} (dose {vying + 1} in {ToleranceWindow:0}h): {string.Join(", ", remedy.Relieves)} relieved for {hours:F1}h, until {until:F2}h");
+        Plugin.Log.LogInfo($"[me] took {presetName} (dose {earlierDoses + 1} in {ToleranceWindow:0}h): {string.Join(", ", remedy.Relieves)} relieved for {hours:F1}h, until {until:F2}h");
     }
 
     // One dose of a medicine per press: the press takes one instead of starting a continuous consume.

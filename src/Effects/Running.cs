@@ -94,10 +94,10 @@ public static class Running
     {
         // Uses BreathSeconds, or 20 if it is not positive, with at least 1 s, times the lungs
         // factor. At 30 s and lungs of 0.5, a full _wind empties in 15 s.
-        var lungs = Mathf.Max(1, Plugin.Cfg.BreathSeconds.Value > 0 ? Plugin.Cfg.BreathSeconds.Value : 20) * Lungs(player);
+        var windSeconds = Mathf.Max(1, Plugin.Cfg.BreathSeconds.Value > 0 ? Plugin.Cfg.BreathSeconds.Value : 20) * Lungs(player);
         // Recovery takes BreathRecovery seconds (at least 1) from empty to full, and the lungs do
         // not change it.
-        _wind = IsRunning ? Mathf.Max(0, _wind - dt / lungs)
+        _wind = IsRunning ? Mathf.Max(0, _wind - dt / windSeconds)
                           : Mathf.Min(1, _wind + dt / Mathf.Max(1, Plugin.Cfg.BreathRecovery.Value));
 
         var limit = Seconds(player);
@@ -172,7 +172,7 @@ public static class Running
     /// <summary>
     /// Compared against _wind, not Breath.
     /// </summary>
-    private const float SweatBelowBreath = 0.5f;   // but only when short of wind
+    private const float SweatBelowWind = 0.5f;     // but only when short of wind
     private const float CatchBreathAt = 0.5f;      // out of breath until breath is back to this
 
     // Changes are saved up and applied once they reach this size.
@@ -204,7 +204,7 @@ public static class Running
         _energy += cfg.RunningTiring.Value * minutes;
         _heat += cfg.RunningWarmth.Value * minutes;
         // Sweating needs both a hot body (heat of at least 0.6) and _wind below half.
-        if (player.heat >= SweatAboveHeat && _wind < SweatBelowBreath)
+        if (player.heat >= SweatAboveHeat && _wind < SweatBelowWind)
             _hygiene += cfg.RunningSweat.Value * minutes;
 
         // Applied only once a portion has built up.

@@ -27,7 +27,7 @@ public static class SelfProbe
     /// Measured in gameTime, which these files treat as hours.
     /// </summary>
     private const float Window = 0.25f;     // in-game hours summed before logging
-    private const float Visible = 0.005f;   // smaller than this and it is not worth a line
+    private const float MinLogged = 0.005f; // smaller than this and it is not worth a line
 
     /// <summary>
     /// Sum is the net change for one need, and Calls is how many changes went into it.
@@ -53,7 +53,7 @@ public static class SelfProbe
         {
             // Small ones are summed over the window.
             if (!_flows.TryGetValue(field, out var flow)) _flows[field] = flow = new();
-            // The sum is net, so +0.03 and −0.03 cancel out, fall under Visible, and produce no
+            // The sum is net, so +0.03 and −0.03 cancel out, fall under MinLogged, and produce no
             // line.
             flow.Sum += delta;
             flow.Calls++;
@@ -65,21 +65,21 @@ public static class SelfProbe
     /// </summary>
     public static void Tick()
     {
-        var now = SessionData.Instance;
-        if (now == null || !Plugin.Cfg.DebugLogging.Value)
+        var session = SessionData.Instance;
+        if (session == null || !Plugin.Cfg.DebugLogging.Value)
         {
             _flows.Clear();
             _windowStart = float.NaN;
             return;
         }
-        var time = now.gameTime;
+        var time = session.gameTime;
         // Starts a window on the first tick, or again if game time runs backwards.
         if (float.IsNaN(_windowStart) || time < _windowStart) _windowStart = time;
         if (time - _windowStart < Window) return;
 
         // Keeps only needs whose net sum is at least 0.005 either way. The call count is shown
         // only when more than one change was summed.
-        var parts = _flows.Where(p => Math.Abs(p.Value.Sum) >= Visible)
+        var parts = _flows.Where(p => Math.Abs(p.Value.Sum) >= MinLogged)
             .Select(p => $"{p.Key} {p.Value.Sum:+0.00;-0.00}" + (p.Value.Calls > 1 ? $" ({p.Value.Calls})" : ""))
             .ToList();
         // Hours are turned into minutes for the line, so 0.26 h shows as 16 min.

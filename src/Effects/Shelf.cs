@@ -16,8 +16,8 @@ public static class Shelf
 
     // The alertness a drink gave before its caffeine was taken off the retail item.
     public static float OriginalAlertness(InteractablePreset preset) =>
-        preset.presetName != null && _alertness.TryGetValue(preset.presetName, out var sober)
-            ? sober
+        preset.presetName != null && _alertness.TryGetValue(preset.presetName, out var original)
+            ? original
             : preset.retailItem?.alertness ?? 0f;
 
     // Once, after the shelf is built. Caffeine is taken off the drinks, then strong drinks

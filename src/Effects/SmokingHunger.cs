@@ -1,4 +1,4 @@
-// Responsibility: nourishment gained while smoking is recorded as a debt and taken back
+// Nourishment gained while smoking is recorded as a debt and taken back
 // gradually once it has been gained.
 using BepInEx.Unity.IL2CPP;
 using HarmonyLib;
@@ -69,8 +69,8 @@ public static class SmokingHunger
 
             // Measured as the change in nourishment, so any clamping inside the game counts only
             // what was really gained.
-            var missed = __instance.nourishment - __state;
-            if (missed > 0f) _debt += missed;
+            var gained = __instance.nourishment - __state;
+            if (gained > 0f) _debt += gained;
         }
     }
 

@@ -48,14 +48,14 @@ public static class Starvation
         var settings = Plugin.Cfg;
         Model.Reserves.Tick(player, dt);
 
-        var hasBody = settings.Starving.Value && game != null && game.hungerStatusEnabled
+        var starving = settings.Starving.Value && game != null && game.hungerStatusEnabled
                       && Model.Reserves.Body <= settings.StarvingBelow.Value + (Starving.Active ? Hysteresis : 0);
-        var hasWater = settings.Parched.Value && game != null && game.hydrationStatusEnabled
+        var parched = settings.Parched.Value && game != null && game.hydrationStatusEnabled
                        && Model.Reserves.Water <= settings.ParchedBelow.Value + (Parched.Active ? Hysteresis : 0);
 
         // Forcing a status check only when something actually changed.
-        if (Starving.Set(hasBody, $"at body {Model.Reserves.Body:F2}")
-            | Parched.Set(hasWater, $"at water balance {Model.Reserves.Water:F2}"))
+        if (Starving.Set(starving, $"at body {Model.Reserves.Body:F2}")
+            | Parched.Set(parched, $"at water balance {Model.Reserves.Water:F2}"))
             StatusController.Instance?.ForceStatusCheck();
 
         // Statuses are still updated while dead or knocked out, but no damage or headache is

@@ -1,4 +1,4 @@
-// Responsibility: give a bespoke status an icon of its own, instead of borrowing one.
+// Gives a bespoke status an icon of its own, instead of borrowing one.
 using HarmonyLib;
 using System;
 using System.Collections.Generic;

@@ -118,11 +118,11 @@ public static class Stomach
             if (pattern != null && head != null)
             {
                 // From head height onto the floor just ahead.
-                Vector3 onto = head.position;
+                Vector3 origin = head.position;
                 // Flattened so that looking up or down does not tilt the aim; looking straight
                 // down gives a zero vector, and the spatter lands beneath the head.
                 Vector3 fwd = Vector3.ProjectOnPlane(head.forward, Vector3.up).normalized;
-                SpatterSimulation spatter = new SpatterSimulation(onto, onto + fwd * 0.6f + Vector3.down * 1.6f,
+                SpatterSimulation spatter = new SpatterSimulation(origin, origin + fwd * 0.6f + Vector3.down * 1.6f,
                     pattern, SpatterSimulation.EraseMode.ErasePreviousOnCollision, 1f, true);
                 if (!spatter.isExecuted)
                 {

@@ -12,7 +12,6 @@ using HarmonyLib;
 using Il2CppSystem.Collections.Generic;
 using SOD.Common;
 using UnityEngine;
-using IlEnum = System.Linq.Enumerable;
 
 namespace CreatureDiscomforts.Effects;
 
@@ -165,7 +164,7 @@ public static class Symptoms
         }
         AppendHint("wet_description", "Staying wet, especially in the cold, can give you a cold.");
         AppendHint("cold_description", "Staying cold can give you a cold.");
-        Plugin.Log.LogInfo($"[me] symptoms ready: {string.Join(", ", IlEnum.Select(IlEnum.Where(All, static s => s.Preset != null), static s => s.Name))}");
+        Plugin.Log.LogInfo($"[me] symptoms ready: {string.Join(", ", Enumerable.Select(Enumerable.Where(All, static s => s.Preset != null), static s => s.Name))}");
         return true;
     }
 

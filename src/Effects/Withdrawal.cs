@@ -212,20 +212,20 @@ public static class Withdrawal
         if (a.Stage == 0) return;
 
         // Stages 2 and 3 both count as full withdrawal for the effects below.
-        bool last = a.Stage >= 2;
+        bool full = a.Stage >= 2;
         float tired = 0, headache = 0, alert = 0, nausea = 0, messy = 0;
 
         switch (a.Substance)
         {
             case Substance.Caffeine:
-                tired = last ? 0.6f : 0.25f;
-                if (last) headache = 1f;
+                tired = full ? 0.6f : 0.25f;
+                if (full) headache = 1f;
                 break;
             case Substance.Nicotine:
-                alert = last ? 0.8f : 0.3f;
+                alert = full ? 0.8f : 0.3f;
                 break;
             case Substance.Alcohol:
-                if (!last) alert = 0.2f;
+                if (!full) alert = 0.2f;
                 else
                 {
                     nausea = a.Stage == 3 ? 0.6f : 0.4f;
@@ -235,7 +235,7 @@ public static class Withdrawal
                 }
                 break;
             case Substance.Codeine:
-                if (!last) headache = 0.7f;
+                if (!full) headache = 0.7f;
                 else
                 {
                     headache = 0.8f + 0.8f * Addiction.Habit(Substance.Codeine);
@@ -245,7 +245,7 @@ public static class Withdrawal
                 }
                 break;
             case Substance.SleepingPills:
-                if (last)
+                if (full)
                 {
                     headache = 0.4f;
                     messy = 0.1f;

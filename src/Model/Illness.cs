@@ -119,9 +119,7 @@ public static class Illness
                 // Sleeping off a cold speeds recovery.
                 float sleepBonus = Asleep() ? Plugin.Cfg.SleepRecovery.Value : 1f;
 
-                float fightBonus = Immunity.RecoveryMultiplier;
-
-                Level = Mathf.Clamp01(Level - Plugin.Cfg.RecoveryPerHour.Value * dt * sleepBonus * fightBonus);
+                Level = Mathf.Clamp01(Level - Plugin.Cfg.RecoveryPerHour.Value * dt * sleepBonus * Immunity.RecoveryMultiplier);
             }
         }
 

@@ -57,7 +57,7 @@ public static partial class Substances
     /// On entering the hospital ward the player is stabilised: what is in the body is brought
     /// below its overdose or knockout level.
     /// </summary>
-    private static void Treated(Player player)
+    private static void StabiliseInWard(Player player)
     {
         bool inWard = player.currentGameLocation?.thisAsAddress?.addressPreset?.name == HospitalWard;
         if (inWard == _inWard) return;

@@ -178,7 +178,7 @@ public static partial class Substances
         // Intake is counted after decay, so a dose taken this frame starts at its full amount.
         TrackIntake();
         TrackSmoking();
-        Treated(player);
+        StabiliseInWard(player);
     }
 
     private static void Cap(Substance s, float overdoseAt)
@@ -310,9 +310,9 @@ public static partial class Substances
 
     private static void TrackSmoking()
     {
-        var camera = FirstPersonItemController.Instance;
-        if (camera == null) { _lastSmoking = 0; return; }
-        var now = camera.smokingActive;
+        var hands = FirstPersonItemController.Instance;
+        if (hands == null) { _lastSmoking = 0; return; }
+        var now = hands.smokingActive;
         // Nicotine is credited only on the rising edge of smokingActive, so one cigarette adds 1
         // however long it burns.
         if (now > 0 && _lastSmoking <= 0)

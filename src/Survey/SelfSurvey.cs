@@ -86,13 +86,13 @@ namespace CreatureDiscomforts.Survey;
                 .Where(p => p != null)
                 .OrderBy(p => p.name))
             {
-                var hot = new List<string>();
+                var effects = new List<string>();
 
                 void Flag(string name, bool on)
                 {
                     if (on)
                     {
-                        hot.Add(name);
+                        effects.Add(name);
                     }
                 }
 
@@ -104,7 +104,7 @@ namespace CreatureDiscomforts.Survey;
                     {
                         // The format always shows a sign and at most two decimals; for example 0.5
                         // becomes "+0.5" and -1.25 stays "-1.25".
-                        hot.Add($"{name} {v:+0.##;-0.##}");
+                        effects.Add($"{name} {v:+0.##;-0.##}");
                     }
                 }
 
@@ -134,7 +134,7 @@ namespace CreatureDiscomforts.Survey;
                 // A preset is marked active only if this exact preset object is in the active
                 // list.
                 var on = active != null && active.Contains(preset);
-                var parts = hot.Count == 0 ? "(nothing)" : string.Join(", ", hot);
+                var parts = effects.Count == 0 ? "(nothing)" : string.Join(", ", effects);
                 // Names are padded to 22 characters so the effect lists line up in the log.
                 Plugin.Log.LogInfo($"[status] {(on ? "*" : " ")} {preset.name.PadRight(22)} {parts}");
             }
